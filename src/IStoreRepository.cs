@@ -1,0 +1,9 @@
+namespace EasyTrackerDomainModel
+{
+    public interface IStoreRepository
+    {
+        void Insert(Store store);
+        void Update(Store store);
+
+    }
+}
