@@ -1,3 +1,4 @@
+using EasyTrackerDomainModel.DataAccessLayer;
 using EasyTrackerDomainModel.DataAccessLayer.ValueObject;
 using EasyTrackerDomainModel.DataAccessLayer.Service;
 using System;

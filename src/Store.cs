@@ -222,7 +222,7 @@ namespace EasyTrackerDomainModel
             _storeName = "";
             _address = new Address("", "", "", "", "", "");
             _status = StoreStatusLevel.Suspend;
-            _storeCoordinate = new Coordinate(0, 0);
+            _storeCoordinate = new Coordinate(0.0, 0.0);
             _phoneNumber = "";
             _chainStoreId = 1;
             _managerId = 0;
