@@ -119,6 +119,14 @@ namespace EasyTrackerDomainModel
             return userIsInRole;
         }
 
+        /// <summary>
+        /// A role exists when RoleHelper knows its name, in Chinese or in English.
+        /// </summary>
+        public override bool RoleExists(string roleName)
+        {
+            return RoleHelper.FindRoleByRoleName(roleName) != Role.Undefined;
+        }
+
         #region Unimplemented interface
         public override string ApplicationName
         {
@@ -158,11 +166,6 @@ namespace EasyTrackerDomainModel
         }
 
         public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames)
-        {
-            throw new NotImplementedException();
-        }
-
-        public override bool RoleExists(string roleName)
         {
             throw new NotImplementedException();
         }

@@ -21,6 +21,12 @@ namespace EasyTrackerDomainModel
             set { _storeId = value; }
         }
 
+        public override String StoreName
+        {
+            get { return _storeName; }
+            set { _storeName = value; }
+        }
+
         public override String Notes
         {
             get { return _notes; }

@@ -168,7 +168,7 @@ namespace EasyTrackerDomainModel
                     using (var cmd = con.CreateCommand())
                     {
                         cmd.Connection.Open();
-                        cmd.CommandText = "insert into [accounts].[roles] (roleId, userId) values (@roleId, @userId)";
+                        cmd.CommandText = "insert into [accounts].[user_role] (roleId, userId) values (@roleId, @userId)";
                         cmd.CommandType = CommandType.Text;
                         cmd.Parameters.AddWithValue("userId", user.UserId);
                         cmd.Parameters.AddWithValue("roleId", (int)role);
