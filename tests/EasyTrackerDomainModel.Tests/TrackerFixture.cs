@@ -13,8 +13,8 @@ namespace EasyTrackerDomainModel.Tests
     /// </summary>
     public class TrackerFixture : IDisposable
     {
-        readonly Process _sqlServer;
-        readonly Process _smtp;
+        Process _sqlServer;
+        Process _smtp;
 
         public HttpContext Context { get; private set; }
         public string MailFile { get; private set; }
@@ -29,8 +29,16 @@ namespace EasyTrackerDomainModel.Tests
             }
             MailFile = Path.Combine(output, "mail.txt");
             File.Delete(MailFile);
-            _sqlServer = Start("mono", string.Format("\"{0}\" --port 14333 --schema \"{1}\"", Path.Combine(output, "SqlServer.exe"), Path.Combine(output, "Database", "tracker.sql")));
-            _smtp = Start("/usr/bin/python3", string.Format("\"{0}\" --port 2526 --user tracker --password secret --out \"{1}\"", Path.Combine(root, "stubs", "Smtp", "smtp_server.py"), MailFile));
+            try
+            {
+                _sqlServer = Start("mono", string.Format("\"{0}\" --port 14333 --schema \"{1}\"", Path.Combine(output, "SqlServer.exe"), Path.Combine(output, "Database", "tracker.sql")));
+                _smtp = Start("/usr/bin/python3", string.Format("\"{0}\" --port 2526 --user tracker --password secret --out \"{1}\"", Path.Combine(root, "stubs", "Smtp", "smtp_server.py"), MailFile));
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
 
             // Host the tests as a web application, as mod_mono does: Mono's System.Web then reads
             // the configuration (role manager included) from Web.config in the application folder.
@@ -64,8 +72,13 @@ namespace EasyTrackerDomainModel.Tests
 
         public void Dispose()
         {
-            _sqlServer.Kill();
-            _smtp.Kill();
+            foreach (var process in new[] { _sqlServer, _smtp })
+            {
+                if (process != null)
+                {
+                    process.Kill();
+                }
+            }
         }
     }
 
