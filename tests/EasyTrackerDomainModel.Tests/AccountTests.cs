@@ -1,5 +1,6 @@
 using System;
 using System.Configuration.Provider;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Web.Security;
 using EasyTrackerDomainModel.DataAccessLayer.Service;
@@ -166,6 +167,7 @@ namespace EasyTrackerDomainModel.Tests
             Assert.Throws<ProviderException>(() => Roles.AddUsersToRoles(new[] { user.UserName }, new[] { "StoreManager" }));
             Assert.Throws<ProviderException>(() => Roles.AddUsersToRoles(new[] { user.UserName }, new[] { "Boss" }));
             Assert.Equal(new[] { "StoreManager" }, Roles.GetRolesForUser(user.UserName));
+            Assert.Throws<SqlException>(() => UserHelper.AddUserToRoles(user.UserName, "经理"));
         }
     }
 }
