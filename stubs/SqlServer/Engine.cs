@@ -80,9 +80,16 @@ namespace SqlServerStandIn
         readonly List<string> _schemas = new List<string>();
         readonly Dictionary<string, Procedure> _procedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase);
 
-        public Database()
+        /// <summary>
+        /// A fresh database in a folder of its own for the port, emptied at each start.
+        /// </summary>
+        public Database(int port)
         {
-            _directory = Path.Combine(Path.GetTempPath(), "sqlserver-standin-" + Guid.NewGuid().ToString("N"));
+            _directory = Path.Combine(Path.GetTempPath(), "sqlserver-standin-" + port);
+            if (Directory.Exists(_directory))
+            {
+                Directory.Delete(_directory, true);
+            }
             Directory.CreateDirectory(_directory);
             SqliteFunction.RegisterFunction(typeof(GeographyPoint));
         }
@@ -298,7 +305,7 @@ namespace SqlServerStandIn
                     {
                         i += 2;
                         param.HasDefault = true;
-                        param.Default = Literal(tokens[i].Text == "-" ? tokens[i++].Text + tokens[i].Text : tokens[i].Text, tokens[i].Kind);
+                        param.Default = Literal(tokens[i]);
                     }
                     procedure.Params.Add(param);
                 }
@@ -315,17 +322,13 @@ namespace SqlServerStandIn
             return procedure;
         }
 
-        static object Literal(string text, TokenKind kind)
+        static object Literal(Token token)
         {
-            if (kind == TokenKind.String)
+            if (token.Kind == TokenKind.String)
             {
-                return Lexer.Unquote(text);
+                return Lexer.Unquote(token.Text);
             }
-            if (text.ToUpperInvariant() == "NULL")
-            {
-                return null;
-            }
-            return double.Parse(text, CultureInfo.InvariantCulture);
+            return token.Is("NULL") ? null : (object)double.Parse(token.Text, CultureInfo.InvariantCulture);
         }
 
         #endregion
@@ -436,9 +439,8 @@ namespace SqlServerStandIn
                 case "smallint":
                 case "bigint":
                 case "tinyint":
-                    return value is string ? long.Parse((string)value, CultureInfo.InvariantCulture) : System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
                 case "bit":
-                    return value is string ? (((string)value).Trim() == "0" || ((string)value).Trim().ToLowerInvariant() == "false" ? 0L : 1L) : System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
+                    return System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
                 case "float":
                 case "real":
                 case "decimal":
@@ -455,7 +457,7 @@ namespace SqlServerStandIn
                 case "varchar":
                 case "nchar":
                 case "char":
-                    return value is DateTime ? ((DateTime)value).ToString("MMM d yyyy h:mmtt", UsEnglish) : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+                    return System.Convert.ToString(value, CultureInfo.InvariantCulture);
                 default:
                     return value;
             }
