@@ -3,6 +3,7 @@ using System.Configuration.Provider;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.Security;
+using EasyTrackerDomainModel.DataAccessLayer.Repository;
 using EasyTrackerDomainModel.DataAccessLayer.Service;
 using Xunit;
 
@@ -99,12 +100,15 @@ namespace EasyTrackerDomainModel.Tests
             new PhotoRepository().Insert(new Photo(store.StoreId, user.UserId, 1, new Coordinate(39.9m, 116.4m), DateTime.Now));
             UserHelper.Bind(user.UserName, "gone-device");
             UserHelper.AddUserToRoles(user.UserName, "Admin");
+            new IssueRepository().Insert(IssueFactory.CreateIssue(IssueType.NewStore, user.UserId, 0, "新店", 0, 39.9m, 116.4m, DateTime.Now));
 
             RepositoryHelper.FetchEmployee(Application).HardDelete(user);
             Reload();
 
             Assert.DoesNotContain(UserLogic.Fetch(0), u => u.UserId == user.UserId);
             Assert.Empty(new TaskRepository().FetchByUserId(user.UserId));
+            Assert.Empty(new DataAccessLayer.CheckInRepository().FetchCheckInByUserId(user.UserId, DateTime.Today, DateTime.Today.AddDays(1)));
+            Assert.Empty(new IssueRepository().FetchByUserId(user.UserId));
             Assert.Empty(new PhotoRepository().FetchByUserId(user.UserId));
             Assert.Null(UserHelper.FetchByDeviceId("gone-device"));
             Assert.Equal(UserHelper.DefaultManagerId, StoreHelper.GetByStoreId(store.StoreId).ManagerId);
