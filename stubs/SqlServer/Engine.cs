@@ -225,15 +225,15 @@ namespace SqlServerStandIn
         {
             results = results ?? new List<Result>();
             var tokens = Lexer.Tokenize(text);
-            var words = tokens.Where(t => t.Kind != TokenKind.Space).Take(3).Select(t => t.Text.ToUpperInvariant()).ToList();
-            if (words.Count >= 2 && words[0] == "CREATE" && (words[1] == "PROCEDURE" || words[1] == "PROC"))
+            var words = tokens.Where(t => t.Kind != TokenKind.Space).Take(3).ToList();
+            if (words.Count >= 2 && words[0].Is("CREATE") && (words[1].Is("PROCEDURE") || words[1].Is("PROC")))
             {
                 _database.AddProcedure(ParseProcedure(tokens));
                 return;
             }
-            if (words.Count >= 3 && words[0] == "CREATE" && words[1] == "SCHEMA")
+            if (words.Count == 3 && words[0].Is("CREATE") && words[1].Is("SCHEMA"))
             {
-                _database.CreateSchema(_connection, tokens.First(t => t.Kind == TokenKind.Word && t.Text.ToUpperInvariant() != "CREATE" && t.Text.ToUpperInvariant() != "SCHEMA").Name);
+                _database.CreateSchema(_connection, words[2].Name);
                 return;
             }
             foreach (var statement in Translator.Statements(tokens))
