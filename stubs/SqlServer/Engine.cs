@@ -621,12 +621,7 @@ namespace SqlServerStandIn
                 }
                 else if (token.Kind == TokenKind.Param)
                 {
-                    string name = text.Substring(1);
-                    if (!statement.Parameters.Contains(name, StringComparer.OrdinalIgnoreCase))
-                    {
-                        statement.Parameters.Add(name);
-                    }
-                    text = "@" + statement.Parameters.First(p => string.Equals(p, name, StringComparison.OrdinalIgnoreCase)).ToLowerInvariant();
+                    text = Piece(statement, token);
                 }
                 else if (token.Is("DELETE") && i == 0 && tokens.Count > 1 && !tokens[1].Is("FROM"))
                 {
@@ -679,6 +674,10 @@ namespace SqlServerStandIn
             return statement;
         }
 
+        /// <summary>
+        /// A token as SQLite text: a parameter is recorded once and named in lower case, since
+        /// T-SQL matches parameter names without regard to case.
+        /// </summary>
         static string Piece(Statement statement, Token token)
         {
             if (token.Kind != TokenKind.Param)
