@@ -689,7 +689,7 @@ namespace SqlServerStandIn
             {
                 statement.Parameters.Add(name);
             }
-            return "@" + statement.Parameters.First(p => string.Equals(p, name, StringComparison.OrdinalIgnoreCase)).ToLowerInvariant();
+            return "@" + name.ToLowerInvariant();
         }
     }
 }
