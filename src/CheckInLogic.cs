@@ -22,7 +22,7 @@ namespace EasyTrackerDomainModel
             var updates1 = checkInsOfDate.Join(tasks, (TaskCheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
                 {
                     TheUpdateType = UpdateType.TaskCheckIn,
-                    CreatedAt = checkIn.CreatedAt.ToShortDateString(),
+                    CreatedAt = string.Format("{0:MM-dd-yyyy HH:mm:ss}", checkIn.CreatedAt),
                     PhotoUrl = "",
                     StoreId = task.StoreId,
                     StoreName = task.StoreName,
@@ -44,7 +44,7 @@ namespace EasyTrackerDomainModel
                     PhotoUrl = c.photo.ImageUrl.Replace("~/", ""),
                     Notes = ""
                 });
-            return updates1.Union(updates2).OrderByDescending(i => DateTime.Parse(i.CreatedAt));
+            return updates1.Union(updates2).OrderByDescending(i => DateTime.ParseExact(i.CreatedAt, "MM-dd-yyyy HH:mm:ss", null));
         }
 
         /// <summary>获取指定店面内部的签到记录(手机后台专用)</summary>

@@ -52,8 +52,8 @@ namespace EasyTrackerDomainModel
                 connection.Open();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[location].[photo#fetch]";
-                cmd.Parameters.AddWithValue("FromDate", string.Format("{0:yyyy-MM-dd HH:mm:ss}", fromDate));
-                cmd.Parameters.AddWithValue("EndDate", string.Format("{0:yyyy-MM-dd HH:mm:ss}", toDate));
+                cmd.Parameters.AddWithValue("FromDate", string.Format("{0:yyyy-MM-ddTHH:mm:ss}", fromDate));
+                cmd.Parameters.AddWithValue("EndDate", string.Format("{0:yyyy-MM-ddTHH:mm:ss}", toDate));
                 using (IDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
@@ -129,8 +129,7 @@ namespace EasyTrackerDomainModel
         }
 
         /// <summary>
-        /// Both dates are sent as culture-formatted short date strings, so the time of day on
-        /// either bound is dropped.
+        /// Only the day of each date is sent, so the time of day on either bound is dropped.
         /// </summary>
         public IList<Photo> FetchByUserId(int userId, DateTime fromDate, DateTime toDate)
         {
@@ -142,8 +141,8 @@ namespace EasyTrackerDomainModel
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[location].[photo#fetchByUserId]";
                 cmd.Parameters.AddWithValue("userId", userId);
-                cmd.Parameters.AddWithValue("fromDate", fromDate.ToShortDateString());
-                cmd.Parameters.AddWithValue("EndDate", toDate.ToShortDateString());
+                cmd.Parameters.AddWithValue("fromDate", fromDate.Date);
+                cmd.Parameters.AddWithValue("EndDate", toDate.Date);
                 using (IDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
@@ -195,7 +194,7 @@ namespace EasyTrackerDomainModel
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("userId", photo.UserId);
                 cmd.Parameters.AddWithValue("storeId", photo.StoreId);
-                cmd.Parameters.AddWithValue("createdAt", photo.CreatedAt);
+                cmd.Parameters.AddWithValue("createdAt", photo.CreatedAtDate);
                 cmd.Parameters.AddWithValue("latitude", photo.Location.Latitude);
                 cmd.Parameters.AddWithValue("longitude", photo.Location.Longitude);
                 cmd.Parameters.AddWithValue("userPhotoId", photo.UserPhotoId);
@@ -220,7 +219,7 @@ namespace EasyTrackerDomainModel
                 cmd.Parameters.AddWithValue("photoId", photo.PhotoId);
                 cmd.Parameters.AddWithValue("userId", photo.UserId);
                 cmd.Parameters.AddWithValue("storeId", photo.StoreId);
-                cmd.Parameters.AddWithValue("createdAt", photo.CreatedAt);
+                cmd.Parameters.AddWithValue("createdAt", photo.CreatedAtDate);
                 cmd.Parameters.AddWithValue("latitude", photo.Location.Latitude);
                 cmd.Parameters.AddWithValue("longitude", photo.Location.Longitude);
                 cmd.Parameters.AddWithValue("userPhotoId", photo.UserPhotoId);

@@ -65,7 +65,7 @@ namespace EasyTrackerDomainModel
                 _storeName = storeName;
             }
             _checkInCoordinate = new Coordinate(latitude, longitude);
-            _createdAt = new DateTime();
+            _createdAt = DateTime.Now;
             _userId = userId;
             _notes = "";
         }

@@ -54,7 +54,7 @@ namespace EasyTrackerDomainModel
 
         public Store Fetch(int storeId)
         {
-            return _stores.Single(i => i.StoreId == storeId);
+            return _stores.SingleOrDefault(i => i.StoreId == storeId);
         }
 
         public void Upsert(Store store)
@@ -93,6 +93,7 @@ namespace EasyTrackerDomainModel
                         store.StoreId = int.Parse(obj.ToString());
                 }
             }
+            _stores.Add(store);
         }
 
         public void Update(Store store)
@@ -139,6 +140,7 @@ namespace EasyTrackerDomainModel
                     cmd.ExecuteNonQuery();
                 }
             }
+            _stores.RemoveAll(i => i.StoreId == store.StoreId);
         }
 
         public void HardDelete(Store store)
@@ -176,6 +178,7 @@ namespace EasyTrackerDomainModel
                     tran.Commit();
                 }
             }
+            _stores.RemoveAll(i => i.StoreId == store.StoreId);
         }
 
         //simply compare the namestring

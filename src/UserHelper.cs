@@ -196,7 +196,7 @@ namespace EasyTrackerDomainModel
                 {
                     return obj.ToString();
                 }
-                throw new Exception();
+                return null;
             }
         }
 

@@ -126,6 +126,8 @@ namespace EasyTrackerDomainModel.Tests
             var user = NewUser();
 
             Assert.False(UserHelper.Validate(user.UserName, "wrong"));
+            Assert.False(UserHelper.Validate(Unique("nobody"), UserHelper.DefaultPassword));
+            Assert.False(UserHelper.ChangePassword(Unique("nobody"), UserHelper.DefaultPassword, "new-secret"));
             Assert.False(UserHelper.ChangePassword(user.UserName, "wrong", "new-secret"));
             Assert.True(UserHelper.ChangePassword(user.UserName, UserHelper.DefaultPassword, "new-secret"));
             Assert.True(UserHelper.Validate(user.UserName, "new-secret"));

@@ -53,6 +53,10 @@ namespace EasyTrackerDomainModel.Tests
             Assert.IsType<StoreCheckIn>(read);
             Assert.Equal("路边小店", read.StoreName);
             Assert.Null(read.StoreId);
+
+            var unstamped = new StoreCheckIn(0, "路边小店", checkIn.UserId, 39.9, 116.4);
+            new CheckInRepository().Insert(unstamped);
+            Assert.Equal(DateTime.Today, new CheckInRepository().Fetch(unstamped.CheckInId).CreatedAt.Date);
         }
 
         [Fact]
@@ -88,12 +92,12 @@ namespace EasyTrackerDomainModel.Tests
             repository.Insert(new TaskCheckIn(task.TaskId) { Notes = "缺货", CheckedInAt = DateTime.Now.AddMinutes(-10) });
             repository.Insert(new TaskCheckIn(task.TaskId));
             repository.Insert(new StoreCheckIn(store.StoreId, "", user.UserId, 39.9, 116.4) { CheckedInAt = DateTime.Now });
-            new PhotoRepository().Insert(new Photo(store.StoreId, user.UserId, 7, new Coordinate(39.9m, 116.4m), DateTime.Now));
+            new PhotoRepository().Insert(new Photo(store.StoreId, user.UserId, 7, new Coordinate(39.9m, 116.4m), DateTime.Now.AddMinutes(-5)));
             DateTime from = DateTime.Today, to = DateTime.Today.AddDays(1);
 
             var feed = CheckInLogic.FetchCheckInsByDate(from, to).Where(u => u.UserId == user.UserId).ToList();
-            Assert.Equal(new[] { UpdateType.Photo, UpdateType.TaskCheckIn, UpdateType.TaskCheckIn }, feed.Select(u => u.TheUpdateType).ToArray());
-            Assert.StartsWith(string.Format("Public/Images/{0}_{1}_7_", store.StoreId, user.UserId), feed[0].PhotoUrl);
+            Assert.Equal(new[] { UpdateType.TaskCheckIn, UpdateType.Photo, UpdateType.TaskCheckIn }, feed.Select(u => u.TheUpdateType).ToArray());
+            Assert.StartsWith(string.Format("Public/Images/{0}_{1}_7_", store.StoreId, user.UserId), feed[1].PhotoUrl);
             Assert.Equal(2, CheckInLogic.FetchTaskCheckInsCountByStoreId(store.StoreId, from, to));
             Assert.Equal("缺货", CheckInLogic.FetchTaskCheckInByUserId(user.UserId, from, to).Single().Notes);
             Assert.Equal(store.StoreName, CheckInLogic.FetchTaskCheckInByStoreId(store.StoreId, from, to).Single().StoreName);

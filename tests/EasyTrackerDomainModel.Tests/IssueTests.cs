@@ -31,6 +31,10 @@ namespace EasyTrackerDomainModel.Tests
             Assert.Equal(issue.IssueId, repository.FetchByStoreId(store.StoreId).Single().IssueId);
             Assert.Contains(repository.FetchByDate(DateTime.Today, DateTime.Today.AddDays(1)), i => i.IssueId == issue.IssueId);
 
+            var unnamed = IssueFactory.CreateIssue(IssueType.WrongGPSLocation, user.UserId, store.StoreId, null, 0, 39.9m, 116.4m, DateTime.Now);
+            repository.Insert(unnamed);
+            Assert.Null(repository.Fetch(unnamed.IssueId).StoreName);
+
             repository.Delete(issue);
             Assert.Throws<ApplicationException>(() => repository.Fetch(issue.IssueId));
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace EasyTrackerDomainModel.Tests
@@ -52,6 +54,26 @@ namespace EasyTrackerDomainModel.Tests
             // Whole days: a range from and to today holds today's photo.
             Assert.Equal(new[] { recent.PhotoId }, repository.FetchByUserId(user.UserId, DateTime.Today, DateTime.Today).Select(p => p.PhotoId));
             Assert.Equal(new[] { recent.PhotoId, old.PhotoId }, repository.FetchByUserId(user.UserId).Select(p => p.PhotoId));
+        }
+
+        [Fact]
+        public void PhotoDatesHoldUnderADayFirstCulture()
+        {
+            var user = NewUser();
+            var taken = new DateTime(2026, 3, 18, 9, 0, 0);
+            var photo = new Photo(NewStore().StoreId, user.UserId, 1, new Coordinate(39.9m, 116.4m), taken);
+            new PhotoRepository().Insert(photo);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Assert.Equal(new[] { photo.PhotoId }, new PhotoRepository().FetchByUserId(user.UserId, taken.Date, taken.Date).Select(p => p.PhotoId));
+                Assert.Contains(CheckInLogic.FetchCheckInsByDate(taken.Date, taken.Date.AddDays(1)), u => u.UserId == user.UserId);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace EasyTrackerDomainModel.Tests
             RepositoryHelper.FetchStore(Application).Upsert(store);
 
             Assert.True(store.StoreId > 0);
+            Assert.Same(store, RepositoryHelper.FetchStore(Application).Fetch(store.StoreId));
             Assert.True(store.TheAddress.AddressId > 0);
             Assert.Equal("建国路8号", Address.Fetch(store.TheAddress.AddressId).AddressLine1);
         }
@@ -52,6 +53,8 @@ namespace EasyTrackerDomainModel.Tests
             Assert.Null(StoreHelper.GetByStoreId(int.MaxValue));
             Assert.False(StoreHelper.HaveStore(int.MaxValue));
             Assert.False(RepositoryHelper.FetchStore(Application).HaveStore(int.MaxValue));
+            int affectedRows = -1;
+            Assert.Equal(0, StoreLogic.Delete(int.MaxValue, ref affectedRows));
         }
 
         [Fact]
@@ -110,6 +113,7 @@ namespace EasyTrackerDomainModel.Tests
             TaskLogic.Delete(task.TaskId);
             Assert.Equal(1, StoreLogic.Delete(store.StoreId, ref affectedRows));
             Assert.False(StoreHelper.HaveStore(store.StoreId));
+            Assert.DoesNotContain(StoreLogic.Fetch(0), s => s.StoreId == store.StoreId);
         }
 
         [Fact]
@@ -122,6 +126,7 @@ namespace EasyTrackerDomainModel.Tests
 
             Assert.True(StoreLogic.HardDelete(store.StoreId));
             Assert.False(StoreHelper.HaveStore(store.StoreId));
+            Assert.DoesNotContain(StoreLogic.Fetch(0), s => s.StoreId == store.StoreId);
             Assert.Empty(new TaskRepository().FetchByStoreId(store.StoreId));
             Assert.Empty(new PhotoRepository().FetchByUserId(user.UserId));
         }

@@ -29,7 +29,7 @@ namespace EasyTrackerDomainModel.DataAccessLayer.Repository
                     {
                         cmd.Parameters.AddWithValue("storeId", DBNull.Value);
                     }
-                    cmd.Parameters.AddWithValue("storeName", issue.StoreName);
+                    cmd.Parameters.AddWithValue("storeName", (object)issue.StoreName ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("latitude", issue.Location.Latitude);
                     cmd.Parameters.AddWithValue("longitude", issue.Location.Longitude);
                     if (issue.TaskId.HasValue)
