@@ -61,7 +61,7 @@ namespace EasyTrackerDomainModel.Tests
             Assert.Contains(UserLogic.Find(user.LastName + "四"), u => u.UserId == user.UserId);
             Assert.Equal(user.UserId, UserLogic.Fetch(user.FullName).Single().UserId);
             Assert.Equal(user.UserId, UserLogic.FetchByFullName(user.LastName).Single().UserId);
-            Assert.Equal(user.UserId, RepositoryHelper.FetchEmployee(Application).FetchByUserName(user.UserName.Substring(0, 8)).Single().UserId);
+            Assert.Equal(user.UserId, RepositoryHelper.FetchEmployee(Application).FetchByUserName(user.UserName.Substring(0, user.UserName.Length - 1)).Single().UserId);
             Assert.Empty(UserLogic.Find(""));
         }
 
