@@ -13,13 +13,13 @@ namespace EasyTrackerDomainModel
         /// <summary>获取任务签到记录和任务上传图片记录(Web端专用)</summary>
         public static IEnumerable<UpdateStream> FetchCheckInsByDate(DateTime from, DateTime to)
         {
-            CheckInRepository checkInRoDu = new CheckInRepository();
-            TaskRepository taskRoDu = new TaskRepository();
-            PhotoRepository photoRoDu = new PhotoRepository();
-            var checkInsOfDate = checkInRoDu.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn).Cast<TaskCheckIn>();
-            var tasks = taskRoDu.FetchAll();
+            CheckInRepository checkInRepository = new CheckInRepository();
+            TaskRepository taskRepository = new TaskRepository();
+            PhotoRepository photoRepository = new PhotoRepository();
+            var checkInsOfDate = checkInRepository.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn).Cast<TaskCheckIn>();
+            var tasks = taskRepository.FetchAll();
             var stores = RepositoryHelper.FetchStore(System.Web.HttpContext.Current.Application).FetchAll();
-            var updates1 = checkInsOfDate.Join(tasks, (TaskCheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
+            var checkInUpdates = checkInsOfDate.Join(tasks, (TaskCheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
                 {
                     TheUpdateType = UpdateType.TaskCheckIn,
                     CreatedAt = string.Format("{0:MM-dd-yyyy HH:mm:ss}", checkIn.CreatedAt),
@@ -30,8 +30,8 @@ namespace EasyTrackerDomainModel
                     UserId = task.UserId,
                     Notes = checkIn.Notes
                 });
-            var photos = photoRoDu.FetchByDate(from, to);
-            var updates2 = photos.Join(stores, photo => photo.StoreId, (store => store.StoreId), (photo, store) => new { photo = photo, store = store })
+            var photos = photoRepository.FetchByDate(from, to);
+            var photoUpdates = photos.Join(stores, photo => photo.StoreId, (store => store.StoreId), (photo, store) => new { photo = photo, store = store })
                 .OrderByDescending(c => c.photo.CreatedAt)
                 .Select(c => new UpdateStream
                 {
@@ -44,18 +44,18 @@ namespace EasyTrackerDomainModel
                     PhotoUrl = c.photo.ImageUrl.Replace("~/", ""),
                     Notes = ""
                 });
-            return updates1.Union(updates2).OrderByDescending(i => DateTime.ParseExact(i.CreatedAt, "MM-dd-yyyy HH:mm:ss", null));
+            return checkInUpdates.Union(photoUpdates).OrderByDescending(i => DateTime.ParseExact(i.CreatedAt, "MM-dd-yyyy HH:mm:ss", null));
         }
 
         /// <summary>获取指定店面内部的签到记录(手机后台专用)</summary>
         public static int FetchTaskCheckInsCountByStoreId(int storeId, DateTime from, DateTime to)
         {
-            CheckInRepository checkInRoDu = new CheckInRepository();
-            TaskRepository taskRoDu = new TaskRepository();
-            var tasks = taskRoDu.FetchByStoreId(storeId);
-            PhotoRepository photoRoDu = new PhotoRepository();
-            var checkInsOfDate = checkInRoDu.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
-            var updates1 = checkInsOfDate.Join(tasks, (ICheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
+            CheckInRepository checkInRepository = new CheckInRepository();
+            TaskRepository taskRepository = new TaskRepository();
+            var tasks = taskRepository.FetchByStoreId(storeId);
+            PhotoRepository photoRepository = new PhotoRepository();
+            var checkInsOfDate = checkInRepository.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
+            var checkInUpdates = checkInsOfDate.Join(tasks, (ICheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
             {
                 TheUpdateType = UpdateType.TaskCheckIn,
                 CreatedAt = checkIn.Date,
@@ -66,8 +66,8 @@ namespace EasyTrackerDomainModel
                 PhotoUrl = "",
                 Notes = checkIn.Notes
             });
-            var photos = photoRoDu.FetchByDate(from, to);
-            var updates2 = photos.Where(photo => photo.StoreId == storeId).OrderByDescending(photo => photo.CreatedAt)
+            var photos = photoRepository.FetchByDate(from, to);
+            var photoUpdates = photos.Where(photo => photo.StoreId == storeId).OrderByDescending(photo => photo.CreatedAt)
                 .Select(photo => new UpdateStream
                 {
                     TheUpdateType = UpdateType.Photo,
@@ -79,35 +79,35 @@ namespace EasyTrackerDomainModel
                     PhotoUrl = photo.ImageUrl.Replace("~/", ""),
                     Notes = ""
                 });
-            return updates1.Count() + updates2.Count();
+            return checkInUpdates.Count() + photoUpdates.Count();
         }
 
         /// <summary>获取指定员工签到情况</summary>
         public static IEnumerable<CheckInReportItemByUser> FetchCheckInsStatByUserId(int userId, DateTime from, DateTime to)
         {
-            CheckInRepository checkInRoDu = new CheckInRepository();
-            TaskRepository taskRoDu = new TaskRepository();
-            var tasks = taskRoDu.FetchByUserId(userId);
-            PhotoRepository photoRoDu = new PhotoRepository();
-            var checkIns = checkInRoDu.FetchCheckInByUserId(userId, from, to).Where(i => i.TheCheckInType != CheckInType.RegularCheckIn);
+            CheckInRepository checkInRepository = new CheckInRepository();
+            TaskRepository taskRepository = new TaskRepository();
+            var tasks = taskRepository.FetchByUserId(userId);
+            PhotoRepository photoRepository = new PhotoRepository();
+            var checkIns = checkInRepository.FetchCheckInByUserId(userId, from, to).Where(i => i.TheCheckInType != CheckInType.RegularCheckIn);
             var user = RepositoryHelper.FetchEmployee(System.Web.HttpContext.Current.Application).Fetch(userId);
-            var photos = photoRoDu.FetchByUserId(userId, from, to);
+            var photos = photoRepository.FetchByUserId(userId, from, to);
 
-            var result = tasks.GroupJoin(checkIns, task => (int?)task.StoreId, checkIn => checkIn.StoreId, (task, c) => new { task = task, c = c }).GroupJoin(photos, c => c.task.StoreId, photo => photo.StoreId, (c, d) => new { hp = c, d = d })
+            var result = tasks.GroupJoin(checkIns, task => (int?)task.StoreId, checkIn => checkIn.StoreId, (task, c) => new { task = task, checkIns = c }).GroupJoin(photos, c => c.task.StoreId, photo => photo.StoreId, (c, storePhotos) => new { taskCheckIns = c, storePhotos = storePhotos })
                 .GroupBy(
-                    c => new { StoreId = c.hp.task.StoreId, StoreName = c.hp.task.StoreName, ChainStoreName = c.hp.task.ChainStoreName, Latitude = c.hp.task.Latitude, Longitude = c.hp.task.Longitude },
-                    c => new { c = c.hp.c, d = c.d })
-                .Select(storeId => new CheckInReportItemByUser
+                    c => new { StoreId = c.taskCheckIns.task.StoreId, StoreName = c.taskCheckIns.task.StoreName, ChainStoreName = c.taskCheckIns.task.ChainStoreName, Latitude = c.taskCheckIns.task.Latitude, Longitude = c.taskCheckIns.task.Longitude },
+                    c => new { checkIns = c.taskCheckIns.checkIns, photos = c.storePhotos })
+                .Select(store => new CheckInReportItemByUser
                 {
-                    PhotoUrls = storeId.Select(i => string.Join(",", i.d.Where(j => j.PhotoId != 0).Select(k => k.ImageUrl.Replace("~", "")).ToList())).ToList(),
-                    PhotoCount = storeId.Count(i => i.d.Where(j => j.PhotoId != 0).Count() > 0).ToString(),
-                    ChainStoreName = storeId.Key.ChainStoreName,
-                    StoreName = storeId.Key.StoreName,
-                    StoreId = storeId.Key.StoreId,
-                    Latitude = storeId.Key.Latitude,
-                    Longitude = storeId.Key.Longitude,
-                    TaskCheckInCount = storeId.Count(i => i.c.Where(j => j.TheCheckInType == CheckInType.TaskCheckIn).Count() > 0).ToString(),
-                    StoreCheckInCount = storeId.Count(i => i.c.Where(j => j.TheCheckInType == CheckInType.StoreCheckIn).Count() > 0).ToString()
+                    PhotoUrls = store.Select(i => string.Join(",", i.photos.Where(j => j.PhotoId != 0).Select(k => k.ImageUrl.Replace("~", "")).ToList())).ToList(),
+                    PhotoCount = store.Count(i => i.photos.Where(j => j.PhotoId != 0).Count() > 0).ToString(),
+                    ChainStoreName = store.Key.ChainStoreName,
+                    StoreName = store.Key.StoreName,
+                    StoreId = store.Key.StoreId,
+                    Latitude = store.Key.Latitude,
+                    Longitude = store.Key.Longitude,
+                    TaskCheckInCount = store.Count(i => i.checkIns.Where(j => j.TheCheckInType == CheckInType.TaskCheckIn).Count() > 0).ToString(),
+                    StoreCheckInCount = store.Count(i => i.checkIns.Where(j => j.TheCheckInType == CheckInType.StoreCheckIn).Count() > 0).ToString()
                 });
             return result;
         }
@@ -115,11 +115,11 @@ namespace EasyTrackerDomainModel
         /// <summary>获取指定员工指定店面签到情况</summary>
         public static IEnumerable<UpdateStream> FetchTaskCheckInByUserId(int userId, DateTime from, DateTime to)
         {
-            CheckInRepository checkInRoDu = new CheckInRepository();
-            TaskRepository taskRoDu = new TaskRepository();
-            var tasks = taskRoDu.FetchByUserId(userId);
-            PhotoRepository photoRoDu = new PhotoRepository();
-            var checkIns = checkInRoDu.FetchCheckInByUserId(userId, from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
+            CheckInRepository checkInRepository = new CheckInRepository();
+            TaskRepository taskRepository = new TaskRepository();
+            var tasks = taskRepository.FetchByUserId(userId);
+            PhotoRepository photoRepository = new PhotoRepository();
+            var checkIns = checkInRepository.FetchCheckInByUserId(userId, from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
             var result = checkIns.Join(tasks, (ICheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new { checkIn = checkIn, task = task })
                 .OrderByDescending(c => c.checkIn.CreatedAt)
                 .Select(c => new UpdateStream
@@ -139,11 +139,11 @@ namespace EasyTrackerDomainModel
         /// <summary>获取指定店面任务签到情况</summary>
         public static IEnumerable<UpdateStream> FetchTaskCheckInByStoreId(int storeId, DateTime from, DateTime to)
         {
-            CheckInRepository checkInRoDu = new CheckInRepository();
-            TaskRepository taskRoDu = new TaskRepository();
-            var tasks = taskRoDu.FetchByStoreId(storeId);
-            PhotoRepository photoRoDu = new PhotoRepository();
-            var checkIns = checkInRoDu.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
+            CheckInRepository checkInRepository = new CheckInRepository();
+            TaskRepository taskRepository = new TaskRepository();
+            var tasks = taskRepository.FetchByStoreId(storeId);
+            PhotoRepository photoRepository = new PhotoRepository();
+            var checkIns = checkInRepository.FetchCheckInByDate(from, to).Where(i => i.TheCheckInType == CheckInType.TaskCheckIn && !string.IsNullOrEmpty(i.Notes));
             var result = checkIns.Join(tasks, (ICheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new { checkIn = checkIn, task = task })
                 .OrderByDescending(c => c.checkIn.CreatedAt)
                 .Select(c => new UpdateStream
