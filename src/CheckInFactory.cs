@@ -10,14 +10,14 @@ namespace EasyTrackerDomainModel
     {
         public static ICheckIn CreateCheckIn(IDataReader reader)
         {
-            // A value of 1 gives RegularCheckIn and 3 gives StoreCheckIn. Every other value,
-            // including undefined ones, falls through to TaskCheckIn.
-            Int32 ordinal = reader.GetInt32(reader.GetOrdinal("checkInType"));
-            if (ordinal == 1)
+            // Every value other than RegularCheckIn and StoreCheckIn, including undefined ones,
+            // falls through to TaskCheckIn.
+            Int32 checkInType = reader.GetInt32(reader.GetOrdinal("checkInType"));
+            if (checkInType == (Int32)CheckInType.RegularCheckIn)
             {
                 return new RegularCheckIn(reader);
             }
-            if (ordinal == 3)
+            if (checkInType == (Int32)CheckInType.StoreCheckIn)
             {
                 return new StoreCheckIn(reader);
             }

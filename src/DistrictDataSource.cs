@@ -53,12 +53,12 @@ namespace EasyTrackerDomainModel
         {
             List<String> districts = new List<string>();
             var keys = _districts.Select(i => i.Key);
-            var orderQuery = from key in keys
-                             where key.StartsWith(shortCap)
-                             select key;
-            foreach (var order in orderQuery)
+            var matchingKeys = from key in keys
+                               where key.StartsWith(shortCap)
+                               select key;
+            foreach (var matchingKey in matchingKeys)
             {
-                districts.Add(_districts[order]);
+                districts.Add(_districts[matchingKey]);
             }
             return districts;
         }

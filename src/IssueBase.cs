@@ -44,8 +44,8 @@ namespace EasyTrackerDomainModel
             {
                 if (UserId != 0)
                 {
-                    var en = DataAccessLayer.Service.RepositoryHelper.FetchEmployee(System.Web.HttpContext.Current.Application);
-                    User user = en.Fetch(this.UserId);
+                    var userRepository = DataAccessLayer.Service.RepositoryHelper.FetchEmployee(System.Web.HttpContext.Current.Application);
+                    User user = userRepository.Fetch(this.UserId);
                     return user.FullName;
                 }
                 else

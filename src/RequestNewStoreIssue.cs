@@ -39,8 +39,8 @@ namespace EasyTrackerDomainModel
         public override void ResolveIssue()
         {
             Store store = new Store(StoreName, new Address(StoreName, StoreName, "", "", "北京", "北京"), Location, "");
-            StoreRepository lr = DataAccessLayer.Service.RepositoryHelper.FetchStore(System.Web.HttpContext.Current.Application);
-            lr.Insert(store);
+            StoreRepository storeRepository = DataAccessLayer.Service.RepositoryHelper.FetchStore(System.Web.HttpContext.Current.Application);
+            storeRepository.Insert(store);
         }
     }
 }

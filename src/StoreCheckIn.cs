@@ -51,12 +51,12 @@ namespace EasyTrackerDomainModel
         {
             if (storeId != 0)
             {
-                var store = DataAccessLayer.Service.RepositoryHelper.FetchStore(System.Web.HttpContext.Current.Application);
-                Store aStore = store.Fetch(storeId);
-                if (aStore != null)
+                var storeRepository = DataAccessLayer.Service.RepositoryHelper.FetchStore(System.Web.HttpContext.Current.Application);
+                Store store = storeRepository.Fetch(storeId);
+                if (store != null)
                 {
                     _storeId = storeId;
-                    _storeName = aStore.StoreName;
+                    _storeName = store.StoreName;
                 }
             }
             else 

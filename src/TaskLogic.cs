@@ -96,28 +96,28 @@ namespace EasyTrackerDomainModel
             var photos = photoRepo.FetchByUserId(userId, fromDate, toDate);
             var checkIns = checkInRepo.FetchCheckInByUserId(userId, fromDate, toDate);
 
-            var result = from t in tasks
-                         join p in photos
-                         on t.StoreId equals p.StoreId into r
-                         select new
-                         {
-                             task = t,
-                             photos = r
-                         };
+            var tasksWithPhotos = from t in tasks
+                                  join p in photos
+                                  on t.StoreId equals p.StoreId into taskPhotos
+                                  select new
+                                  {
+                                      task = t,
+                                      photos = taskPhotos
+                                  };
 
-            var result1 = from c in result
-                          join cc in checkIns
-                          on c.task.TaskId equals cc.TaskId into checkInResult
-                          select new UserStat
-                          {
-                              StoreId = c.task.StoreId,
-                              StoreName = c.task.StoreName,
-                              PhotoCount = c.photos.Count(),
-                              CheckInCount = checkInResult.Count(),
-                              Latitude = c.task.Latitude,
-                              Longitude = c.task.Longitude
-                          };
-            return result1;
+            var stats = from c in tasksWithPhotos
+                        join checkIn in checkIns
+                        on c.task.TaskId equals checkIn.TaskId into checkInResult
+                        select new UserStat
+                        {
+                            StoreId = c.task.StoreId,
+                            StoreName = c.task.StoreName,
+                            PhotoCount = c.photos.Count(),
+                            CheckInCount = checkInResult.Count(),
+                            Latitude = c.task.Latitude,
+                            Longitude = c.task.Longitude
+                        };
+            return stats;
         }
 
         public static IList<Task> FetchByUserFullName(string userFullName)

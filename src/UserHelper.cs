@@ -65,10 +65,10 @@ namespace EasyTrackerDomainModel
                 object obj = cmd.ExecuteScalar();
                 if (obj != null)
                 {
-                    int tmp;
-                    if (int.TryParse(obj.ToString(), out tmp))
+                    int userId;
+                    if (int.TryParse(obj.ToString(), out userId))
                     {
-                        return tmp > 0;
+                        return userId > 0;
                     }
                 }
                 return false;
@@ -102,7 +102,7 @@ namespace EasyTrackerDomainModel
         {
             string[] allDeviceIds = deviceId.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             int result = -1;
-            foreach (var q in allDeviceIds)
+            foreach (var singleDeviceId in allDeviceIds)
             {
                 using (var con = new SqlConnection(ConfigurationManager.ConnectionStrings["tracker"].ConnectionString))
                 using (var cmd = con.CreateCommand())
@@ -111,7 +111,7 @@ namespace EasyTrackerDomainModel
                     cmd.CommandText = "[accounts].[user#bindDevice]";
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("userName", userName);
-                    cmd.Parameters.AddWithValue("deviceId", q);
+                    cmd.Parameters.AddWithValue("deviceId", singleDeviceId);
 
                     object o = cmd.ExecuteScalar();
                     int.TryParse(o.ToString(), out result);
@@ -146,8 +146,8 @@ namespace EasyTrackerDomainModel
 
         public static int FetchUserIdByUserName(string userName)
         {
-            UserRepository r = RepositoryHelper.FetchEmployee(HttpContext.Current.Application);
-            IList<User> users = r.FetchByUserName(userName);
+            UserRepository userRepository = RepositoryHelper.FetchEmployee(HttpContext.Current.Application);
+            IList<User> users = userRepository.FetchByUserName(userName);
             if (users.Count > 0)
                 return users.First().UserId;
 
@@ -156,8 +156,8 @@ namespace EasyTrackerDomainModel
 
         public static bool AddUserToRoles(string userName, string roleName)
         {
-            UserRepository r = RepositoryHelper.FetchEmployee(HttpContext.Current.Application);
-            IList<User> users = r.FetchByUserName(userName);
+            UserRepository userRepository = RepositoryHelper.FetchEmployee(HttpContext.Current.Application);
+            IList<User> users = userRepository.FetchByUserName(userName);
             if (users.Count > 0)
             {
                 var user = users.First();
