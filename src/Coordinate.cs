@@ -20,13 +20,11 @@ namespace EasyTrackerDomainModel
 
         public static double Distance(Coordinate src, Coordinate dst)
         {
-            double result = 0;
             GeoCoordinate sCoord = new GeoCoordinate(Convert.ToDouble(src.Latitude), Convert.ToDouble(src.Longitude));
             GeoCoordinate eCoord = new GeoCoordinate(Convert.ToDouble(dst.Latitude), Convert.ToDouble(dst.Longitude));
             // GetDistanceTo returns metres. The decimals are converted to doubles first because
             // GeoCoordinate takes doubles.
-            result = sCoord.GetDistanceTo(eCoord);
-            return result;
+            return sCoord.GetDistanceTo(eCoord);
         }
 
         /// <summary>

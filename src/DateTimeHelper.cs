@@ -1,7 +1,7 @@
 /*
- * Converts Java or JavaScript millisecond counts to DateTime: multiplying by 10000 turns
- * milliseconds into 100-nanosecond ticks, which are added to the Unix epoch shifted by +8 or -5
- * hours.
+ * Converts Java or JavaScript millisecond counts to DateTime: multiplying by
+ * TimeSpan.TicksPerMillisecond turns milliseconds into 100-nanosecond ticks, which are added to
+ * the Unix epoch shifted by +8 or -5 hours.
  */
 using System;
 
@@ -12,16 +12,16 @@ namespace EasyTrackerDomainModel
         public static DateTime ConvertJavaTicks2DateTime(long javaTicks)
         {
 
-            var tmp = new DateTime(1970, 1, 1).AddHours(8);
+            var epoch = new DateTime(1970, 1, 1).AddHours(8);
             // For example, 3600000 ms becomes 36000000000 ticks, which is one hour, so the result
             // is 09:00 on the epoch day.
-            return tmp.Add(new TimeSpan(javaTicks * 10000));
+            return epoch.Add(new TimeSpan(javaTicks * TimeSpan.TicksPerMillisecond));
         }
 
         public static DateTime ConfertJSTicks2DateTime(long jsTicks)
         {
-            var tmp = new DateTime(1970, 1, 1).AddHours(-5);
-            return tmp.Add(new TimeSpan(jsTicks * 10000));
+            var epoch = new DateTime(1970, 1, 1).AddHours(-5);
+            return epoch.Add(new TimeSpan(jsTicks * TimeSpan.TicksPerMillisecond));
         }
     }
 }

@@ -88,7 +88,6 @@ namespace EasyTrackerDomainModel
 
         public override bool IsUserInRole(string username, string rolename)
         {
-            bool userIsInRole = false;
             int userId = EasyTrackerDomainModel.UserHelper.FetchUserIdByUserName(username);
             Role role = EasyTrackerDomainModel.RoleHelper.FindRoleByRoleName(rolename);
             // Either an id of -1 or Role.Undefined short-circuits to false without touching the
@@ -116,7 +115,7 @@ namespace EasyTrackerDomainModel
                 }
             }
 
-            return userIsInRole;
+            return false;
         }
 
         /// <summary>

@@ -85,7 +85,6 @@ namespace EasyTrackerDomainModel
             Microsoft.SqlServer.Types.SqlGeography geo = (Microsoft.SqlServer.Types.SqlGeography)reader.GetValue(reader.GetOrdinal("coordinate"));
             Location = new Coordinate((Double)geo.Lat, (Double)geo.Long);
             CreatedAt = reader.GetDateTime(reader.GetOrdinal("createdAt"));
-            IssueType issueType = (IssueType)reader.GetInt32(reader.GetOrdinal("issueTypeId"));
         }
 
 

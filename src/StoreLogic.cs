@@ -145,8 +145,8 @@ namespace EasyTrackerDomainModel
         {
             var storeRepository = RepositoryHelper.FetchStore(HttpContext.Current.Application);
             var all = storeRepository.FetchAll();
-            var result = all.Where(store => chainStoreId == 0 || chainStoreId == store.ChainStoreId || chainStoreId == 0)
-            .Where(store => storeImportanceLevel == 0 || (int)store.ImportanceLevel == storeImportanceLevel || storeImportanceLevel == 0);
+            var result = all.Where(store => chainStoreId == 0 || chainStoreId == store.ChainStoreId)
+            .Where(store => storeImportanceLevel == 0 || (int)store.ImportanceLevel == storeImportanceLevel);
             return result;
         }
     }

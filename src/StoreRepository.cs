@@ -120,7 +120,7 @@ namespace EasyTrackerDomainModel
                     command.Parameters.AddWithValue("importanceLevel", (int)store.ImportanceLevel);
                     command.Parameters.AddWithValue("alias", store.Alias);
                     command.Parameters.AddWithValue("storeCode", store.StoreCode);
-                    int row = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
         }

@@ -123,8 +123,6 @@ namespace EasyTrackerDomainModel
 
         public static User FetchByDeviceId(string deviceId)
         {
-            var list = new List<User>();
-
             using (var con = new SqlConnection(ConfigurationManager.ConnectionStrings["tracker"].ConnectionString))
             using (var cmd = con.CreateCommand())
             {

@@ -149,7 +149,7 @@ namespace EasyTrackerDomainModel
 
                     command.Parameters.AddWithValue("userId", user.UserId);
 
-                    int rowAffected = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
         }

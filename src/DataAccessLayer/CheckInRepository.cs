@@ -141,13 +141,7 @@ namespace EasyTrackerDomainModel.DataAccessLayer
                     cmd.Parameters.AddWithValue("storeId", checkIn.StoreId);
                 }
                 cmd.Parameters.AddWithValue("storeName", checkIn.StoreName);
-                object obj = cmd.ExecuteNonQuery();
-                int tmp;
-                if (int.TryParse(obj.ToString(), out tmp))
-                {
-                    return tmp;
-                }
-                return 0;
+                return cmd.ExecuteNonQuery();
             }
         }
 

@@ -105,8 +105,7 @@ namespace EasyTrackerDomainModel.DataAccessLayer.Service
                 object storeId = cmd.ExecuteScalar();
                 if (storeId != null)
                 {
-                    Int32 myStoreId = Int32.Parse(storeId.ToString());
-                    return myStoreId;
+                    return Int32.Parse(storeId.ToString());
                 }
                 else
                 {
