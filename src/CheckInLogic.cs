@@ -22,7 +22,7 @@ namespace EasyTrackerDomainModel
             var checkInUpdates = checkInsOfDate.Join(tasks, (TaskCheckIn checkIn) => checkIn.TaskId, (Task task) => task.TaskId, (checkIn, task) => new UpdateStream
                 {
                     TheUpdateType = UpdateType.TaskCheckIn,
-                    CreatedAt = string.Format("{0:MM-dd-yyyy HH:mm:ss}", checkIn.CreatedAt),
+                    CreatedAt = checkIn.CreatedAt.ToString(Photo.CreatedAtFormat),
                     PhotoUrl = "",
                     StoreId = task.StoreId,
                     StoreName = task.StoreName,
@@ -44,7 +44,7 @@ namespace EasyTrackerDomainModel
                     PhotoUrl = c.photo.ImageUrl.Replace("~/", ""),
                     Notes = ""
                 });
-            return checkInUpdates.Union(photoUpdates).OrderByDescending(i => DateTime.ParseExact(i.CreatedAt, "MM-dd-yyyy HH:mm:ss", null));
+            return checkInUpdates.Union(photoUpdates).OrderByDescending(i => DateTime.ParseExact(i.CreatedAt, Photo.CreatedAtFormat, null));
         }
 
         /// <summary>获取指定店面内部的签到记录(手机后台专用)</summary>

@@ -20,6 +20,12 @@ namespace EasyTrackerDomainModel
         private DateTime _createdAt;
         private Coordinate _location; 
 
+        /// <summary>
+        /// The text form of CreatedAt; the update stream writes check-in times in it too and
+        /// parses both kinds back with it when sorting.
+        /// </summary>
+        internal const string CreatedAtFormat = "MM-dd-yyyy HH:mm:ss";
+
         #endregion
 
 
@@ -58,7 +64,7 @@ namespace EasyTrackerDomainModel
 
         public string CreatedAt
         {
-            get { return string.Format( "{0:MM-dd-yyyy HH:mm:ss}", _createdAt ); }
+            get { return _createdAt.ToString( CreatedAtFormat ); }
         }
 
         public DateTime CreatedAtDate
